@@ -19,7 +19,7 @@ namespace ZalteVan
 
         public static OptionsPackage.OptionPageGrid OptionPage { get; set; }
 
-        internal static ImmutableArray<CompletionFilter> ChineseFilters { get; set; } = ImmutableArray.Create(new CompletionFilter("中", "zh", new Microsoft.VisualStudio.Text.Adornments.ImageElement(Microsoft.VisualStudio.ImageCatalog.KnownMonikers.CheckSpelling.ToImageId())));
+        internal static ImmutableArray<CompletionFilter> ChineseFilters { get; set; } = ImmutableArray.Create(new CompletionFilter("中", "zh", new Microsoft.VisualStudio.Text.Adornments.ImageElement(new Microsoft.VisualStudio.Core.Imaging.ImageId(Microsoft.VisualStudio.Imaging.KnownImageIds.ImageCatalogGuid, Microsoft.VisualStudio.Imaging.KnownImageIds.SpellCheck))));
 
         private static string DefaultPinyinDicPath { get => System.IO.Path.Combine(System.IO.Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources/"), "PinyinDic.dic"); }
 
@@ -64,7 +64,7 @@ namespace ZalteVan
             // switching only the case of a letter key keeps the old filter.
             if (!ChineseFilters[0].DisplayText.Equals(filter, StringComparison.OrdinalIgnoreCase))
             {
-                GlobalConfig.ChineseFilters = ImmutableArray.Create(new CompletionFilter("中", filter, new Microsoft.VisualStudio.Text.Adornments.ImageElement(Microsoft.VisualStudio.ImageCatalog.KnownMonikers.CheckSpelling.ToImageId())));
+                GlobalConfig.ChineseFilters = ImmutableArray.Create(new CompletionFilter("中", filter, new Microsoft.VisualStudio.Text.Adornments.ImageElement(new Microsoft.VisualStudio.Core.Imaging.ImageId(Microsoft.VisualStudio.Imaging.KnownImageIds.ImageCatalogGuid, Microsoft.VisualStudio.Imaging.KnownImageIds.SpellCheck))));
             }
 
             if (UseCustomDictionaryCheck())

@@ -54,7 +54,7 @@ namespace ZalteVan
                 var originCompletionItems = tasks.Where(m => m.Status == TaskStatus.RanToCompletion)
                     .SelectMany(m => m.Result?.ItemList?.AsEnumerable() ?? Array.Empty<CompletionItem>());
 
-                var preAllocateLen = tasks.Sum(m => (m.Status == TaskStatus.RanToCompletion ? m.Result?.ItemList?.Length : 0) ?? 0);
+                var preAllocateLen = tasks.Sum(m => (m.Status == TaskStatus.RanToCompletion ? m.Result?.ItemList?.Count : 0) ?? 0);
                 // Items are added from parallel workers, so the bag is thread-safe and the result
                 // order is not kept.
                 var itemsBuilder = new ConcurrentBag<CompletionItem>();

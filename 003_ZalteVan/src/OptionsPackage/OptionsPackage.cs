@@ -10,8 +10,6 @@ using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Settings;
 using Microsoft.VisualStudio.Text.Editor;
 
-using ZalteVan.General;
-using ZalteVan.Matches;
 using ZalteVan.Help;
 
 namespace ZalteVan.OptionsPackage
