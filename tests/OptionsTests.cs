@@ -62,7 +62,7 @@ namespace Tests
             Assert.True(options.EnableMultipleSpellings);
             Assert.Equal(PreMatchType.仅首字符, options.PreMatchType);
             Assert.True(options.EnableBuiltInPinyinDic);
-            Assert.Equal(new[] { "diao", "tiao", "zhou" }, GlobalConfig.ChineseWordCaches["调"]);
+            Assert.Equal(new[] { "diao", "tiao" }, GlobalConfig.ChineseWordCaches["调"]);
             Assert.Equal("C", GlobalConfig.ChineseFilters[0].AccessKey);
         }
 
