@@ -49,8 +49,13 @@ namespace Tests
         {
             var path = Path.GetTempFileName();
             File.WriteAllText(path, text);
-            Save(("EnableBuiltInPinyinDic", false), ("CustomDictionaryPath", path), ("CustomDictionarySplitString", " "));
+            SaveCustomDictionary(path);
             return path;
+        }
+
+        private static void SaveCustomDictionary(string path)
+        {
+            Save(("EnableBuiltInPinyinDic", false), ("CustomDictionaryPath", path), ("CustomDictionarySplitString", " "));
         }
 
         [Fact]
@@ -91,7 +96,7 @@ namespace Tests
             Assert.Equal(new[] { "ni" }, GlobalConfig.ChineseWordCaches["你"]);
 
             File.Delete(path);
-            Save(("EnableBuiltInPinyinDic", false), ("CustomDictionaryPath", path), ("CustomDictionarySplitString", " "));
+            SaveCustomDictionary(path);
             Assert.True(GlobalConfig.ChineseWordCaches.ContainsKey("调"));
         }
 
