@@ -2,11 +2,15 @@ using System;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Example;
 using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion;
 using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion.Data;
+using Microsoft.VisualStudio.Text;
+using Moq;
 using VsShellStub;
 using Xunit;
+using ZalteVan;
 using ZalteVan.OptionsPackage;
 
 namespace Tests
@@ -59,6 +63,23 @@ namespace Tests
 
             OptionsTests.Save(("PreMatchType", PreMatchType.不检查));
             Assert.Contains("abc", Complete(names).Select(m => m.InsertText));
+        }
+
+        private static IAsyncCompletionSource Other(Task<CompletionContext> context)
+        {
+            var source = new Mock<IAsyncCompletionSource>();
+            source.Setup(m => m.GetCompletionContextAsync(It.IsAny<IAsyncCompletionSession>(), It.IsAny<CompletionTrigger>(), It.IsAny<SnapshotPoint>(), It.IsAny<SnapshotSpan>(), It.IsAny<CancellationToken>())).Returns(context);
+            return source.Object;
+        }
+
+        [Fact]
+        public void AFailedOrCancelledSourceLeavesTheItemsOfTheOthers()
+        {
+            var names = Other(Task.FromResult(new CompletionContext(ImmutableArray.Create(new CompletionItem("调用", Mock.Of<IAsyncCompletionSource>())))));
+            var failed = Other(Task.FromException<CompletionContext>(new InvalidOperationException()));
+            var cancelled = Other(Task.FromCanceled<CompletionContext>(new CancellationToken(true)));
+            var items = Complete(new ZalteVanCompletionSource(new[] { failed, names, cancelled }));
+            Assert.Equal(new[] { "DiaoYong", "TiaoYong" }, items.Select(m => m.FilterText).OrderBy(m => m));
         }
 
         [Fact]

@@ -89,15 +89,27 @@ namespace Tests
         }
 
         [Fact]
-        public void CustomDictionaryReplacesTheBuiltInOneUntilItsFileIsMissing()
+        public void CustomDictionaryReplacesTheBuiltInOneUntilItsFileIsMissingOrUnreadable()
         {
             var path = WriteDictionary("你 ni\n");
             Assert.Equal(new[] { "你" }, GlobalConfig.ChineseWordCaches.Keys);
             Assert.Equal(new[] { "ni" }, GlobalConfig.ChineseWordCaches["你"]);
 
+            // Another program holding the file open for reads only still lets it be read.
+            using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                SaveCustomDictionary(path);
+            Assert.Equal(new[] { "你" }, GlobalConfig.ChineseWordCaches.Keys);
+
             File.Delete(path);
             SaveCustomDictionary(path);
             Assert.True(GlobalConfig.ChineseWordCaches.ContainsKey("调"));
+
+            // A file that cannot be read at all gives way to the built-in dictionary too.
+            path = WriteDictionary("你 ni\n");
+            using (File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                SaveCustomDictionary(path);
+            Assert.True(GlobalConfig.ChineseWordCaches.ContainsKey("调"));
+            File.Delete(path);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace ZalteVan
             {
                 Stopwatch sw = Stopwatch.StartNew();
                 // FileShare.ReadWrite lets the file be read while another program has it open.
-                using (StreamReader reader = new StreamReader(File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite), System.Text.Encoding.UTF8))
+                using (StreamReader reader = new StreamReader(File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), System.Text.Encoding.UTF8))
                 {
                     string val = await reader.ReadToEndAsync();
 
@@ -44,9 +44,9 @@ namespace ZalteVan
             {
                 Loger($"读取文件失败:{path} - {e}");
             }
-            // Any open or read failure is logged and yields an empty string, which GetDictionarys
-            // turns into an empty cache rather than an error.
-            return "";
+            // Any open or read failure is logged and yields null, which GetDictionarys turns into an
+            // empty cache; for a custom dictionary LoadFromOptionsAsync falls back to the built-in one.
+            return null;
         }
 
         internal static ConcurrentDictionary<string, List<string>> ChineseWordCaches { get; set; }
@@ -73,7 +73,7 @@ namespace ZalteVan
                 {
                     if (File.Exists(GlobalConfig.OptionPage.CustomDictionaryPath))
                     {
-                        ChineseWordCaches = GetDictionarys(await GlobalConfig.LoadFileAsync(GlobalConfig.OptionPage.CustomDictionaryPath), rowSplitString: GlobalConfig.OptionPage.CustomDictionarySplitString);
+                        ChineseWordCaches = GetDictionarys(await GlobalConfig.LoadFileAsync(GlobalConfig.OptionPage.CustomDictionaryPath) ?? throw new IOException($"读取文件失败:{GlobalConfig.OptionPage.CustomDictionaryPath}"), rowSplitString: GlobalConfig.OptionPage.CustomDictionarySplitString);
                         return;
                     }
                     else

@@ -44,7 +44,14 @@ namespace ZalteVan
                 s_getCompletionContextRecursionTag.Value = true;
 
                 var tasks = _otherAsyncCompletionSources.Select(m => m.GetCompletionContextAsync(session, trigger, triggerLocation, applicableToSpan, token)).ToArray();
-                await Task.WhenAll(tasks);
+                try
+                {
+                    await Task.WhenAll(tasks);
+                }
+                catch (Exception)
+                {
+                    // A source that failed or was cancelled is left out below; the others still count.
+                }
                 token.ThrowIfCancellationRequested();
 
                 Func<string, bool> shouldProcessCheckDelegate = StringPreMatchUtil.GetPreCheckPredicate();
