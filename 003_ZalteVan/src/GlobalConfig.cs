@@ -57,8 +57,7 @@ namespace ZalteVan
             // filter text.
             if (char.IsLetterOrDigit(GlobalConfig.OptionPage.AccessKey))
             {
-                var accessKey = GlobalConfig.OptionPage.AccessKey;
-                filter = $"{accessKey}";
+                filter = $"{GlobalConfig.OptionPage.AccessKey}";
             }
             // The filter is rebuilt only when its text changes, compared case-insensitively, so
             // switching only the case of a letter key keeps the old filter.

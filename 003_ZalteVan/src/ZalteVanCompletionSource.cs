@@ -61,7 +61,6 @@ namespace ZalteVan
                 var originCompletionItems = tasks.Where(m => m.Status == TaskStatus.RanToCompletion)
                     .SelectMany(m => m.Result?.ItemList?.AsEnumerable() ?? Array.Empty<CompletionItem>());
 
-                var preAllocateLen = tasks.Sum(m => (m.Status == TaskStatus.RanToCompletion ? m.Result?.ItemList?.Count : 0) ?? 0);
                 // Items are added from parallel workers, so the bag is thread-safe and the result
                 // order is not kept.
                 var itemsBuilder = new ConcurrentBag<CompletionItem>();
@@ -85,16 +84,14 @@ namespace ZalteVan
                          {
                              foreach (var word in words)
                              {
-                                 var msdn5CompletionItem = CreateCompletionItem(originCompletionItem, word);
-                                 itemsBuilder.Add(msdn5CompletionItem);
+                                 itemsBuilder.Add(CreateCompletionItem(originCompletionItem, word));
                              }
                          }
                          else
                          {
                              // With multiple spellings off, only the first spelling becomes an
                              // entry.
-                             var msdn5CompletionItem = CreateCompletionItem(originCompletionItem, words[0]);
-                             itemsBuilder.Add(msdn5CompletionItem);
+                             itemsBuilder.Add(CreateCompletionItem(originCompletionItem, words[0]));
                          }
                      });
 

@@ -36,8 +36,7 @@ namespace ZalteVan.PinyinUtils
                     {
                         for (int j = 0; j < wd.Words.Length; j++)
                         {
-                            var item = wd.Words[j];
-                            stringWords.Add(item.PinYin);
+                            stringWords.Add(wd.Words[j].PinYin);
                         }
                     }
                     else

@@ -13,9 +13,8 @@ namespace ZalteVan.PinyinUtils
 
             if (char.IsLower(str[0]))
             {
-                var c = char.ToUpper(str[0]);
                 // "abc" becomes "Abc". Blank input gives an empty string.
-                return c.ToString() + str.Substring(1);
+                return char.ToUpper(str[0]).ToString() + str.Substring(1);
             }
 
             return str;
