@@ -73,16 +73,16 @@ namespace ZalteVan.PinyinUtils
 
         internal List<ChineseWord> ParsePinYin(string param = "调节")
         {
-            var params1 = param.ToArray();
+            var characters = param.ToArray();
 
             List<ChineseWord> ChineseWords = new List<ChineseWord>();
-            for (int i = 0; i < params1.Length; i++)
+            for (int i = 0; i < characters.Length; i++)
             {
                 var wordObj = new ChineseWord();
                 wordObj.Index = i;
-                wordObj.Word = params1[i];
+                wordObj.Word = characters[i];
 
-                if (GlobalConfig.ChineseWordCaches.TryGetValue(params1[i].ToString(), out List<string> caches))
+                if (GlobalConfig.ChineseWordCaches.TryGetValue(characters[i].ToString(), out List<string> caches))
                 {
                     // Only readings with different first letters count as several spellings.
                     // Readings that share a first letter collapse to the first one.
@@ -97,7 +97,7 @@ namespace ZalteVan.PinyinUtils
                             var wd = new ChineseWord();
                             wd.MultipleSpelling = true;
                             wd.Index = i;
-                            wd.Word = params1[i];
+                            wd.Word = characters[i];
                             wd.PinYin = FirstKeyUpper(caches[j]);
                             wd.FirstChar = FirstChar(caches[j]);
 
@@ -118,8 +118,8 @@ namespace ZalteVan.PinyinUtils
                 {
                     // Characters not in the cache stand for themselves, and FirstChar keeps their
                     // original case.
-                    wordObj.FirstChar = params1[i];
-                    wordObj.PinYin = FirstKeyUpper(params1[i].ToString());
+                    wordObj.FirstChar = characters[i];
+                    wordObj.PinYin = FirstKeyUpper(characters[i].ToString());
                     ChineseWords.Add(wordObj);
                 }
 
