@@ -1,4 +1,4 @@
-// Does Visual Studio's part for 003_ZalteVan, through the stand-in shell in stubs/: it loads the package, sets
+// Does Visual Studio's part for ZalteVan, through the stand-in shell in stubs/: it loads the package, sets
 // its options page, composes the MEF parts and asks ZalteVan's provider for completions. Moq builds the
 // editor's text view, text buffer and document, since the editor cannot be had here.
 using System;
